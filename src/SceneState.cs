@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+/// <summary>
+/// INTRO is 0, so an unassigned SceneState field starts as INTRO.
+/// </summary>
+public enum SceneState{
+	INTRO,
+	GAME
+}
