@@ -1,5 +1,4 @@
 using UnityEngine;
-using UnityEngine.SceneManagement;
 
 /// <summary>
 /// INTRO is 0, so an unassigned SceneState field starts as INTRO.
