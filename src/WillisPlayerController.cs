@@ -197,10 +197,7 @@ public class WillisPlayerController : PlayerController {
         // Each jump in a chain is weaker. Example: decay 0.2 with two prior jumps gives 0.64 of
         // m_JumpVelocity.
         m_Velocity.y = m_JumpVelocity * Mathf.Pow(1 - m_MultipleJumpDecay, m_JumpsCount);
-        // The state is still STUCK here, so a wall jump does not add to the jump count. This check
-        // must stay before the state is set to OFF.
-        if (WillisState != WillisStates.STUCK)
-            m_JumpsCount++;
+        m_JumpsCount++;
         m_DesiredVelocity = m_GroundMaxSpeed;
         WillisState = WillisStates.OFF;
 
@@ -385,11 +382,13 @@ public class WillisPlayerController : PlayerController {
         float speed = 800;
         Debug.Log("Start rotating");
         Transform tileMap = GameObject.Find("TileMap Render Data").transform;
+        tileMap.GetComponent<Rotable>().m_CurrentRotation = m_CurrentRotationDirection;
         // Gravity is off while the tile map turns, so the player does not fall during the
         // rotation.
         m_AffectedByGravity = false;
-        while (Mathf.Abs(currentAngle) <= Mathf.Abs(angle)) {
-                float delta = speed * Time.deltaTime * Mathf.Sin(angle);
+        while (Mathf.Abs(currentAngle) < Mathf.Abs(angle)) {
+                // The last step is cut to what remains, so the map ends on the quarter turn.
+                float delta = Mathf.Sign(angle) * Mathf.Min(speed * Time.deltaTime, Mathf.Abs(angle - currentAngle));
                 // The tile map turns around a point 8 units above the player.
                 tileMap.RotateAround(transform.position + Vector3.up * 8, Vector3.forward, delta);
                 currentAngle += delta;
