@@ -15,6 +15,7 @@ namespace UnityEngine {
         /// </summary>
         public static Object Instantiate(Object a_Original, Vector3 a_Position, Quaternion a_Rotation) {
             GameObject l_copy = ((GameObject)a_Original).copy(null);
+            l_copy.name += "(Clone)";
             l_copy.transform.position = a_Position;
             return l_copy;
         }
