@@ -25,6 +25,7 @@ namespace UnityEngine {
             s_running = false;
             frameCount = 0;
             Time.time = 0;
+            // Twice, so that no key is held in the frame before the first either.
             Input.beginFrame(new KeyCode[0]);
             Input.beginFrame(new KeyCode[0]);
             Random.s_random = new System.Random(0);

@@ -20,7 +20,6 @@ namespace UnityEngine {
 
         public static Vector2 operator +(Vector2 a_A, Vector2 a_B) { return new Vector2(a_A.x + a_B.x, a_A.y + a_B.y); }
         public static Vector2 operator -(Vector2 a_A, Vector2 a_B) { return new Vector2(a_A.x - a_B.x, a_A.y - a_B.y); }
-        public static Vector2 operator -(Vector2 a_A) { return new Vector2(-a_A.x, -a_A.y); }
         public static Vector2 operator *(Vector2 a_A, float a_D) { return new Vector2(a_A.x * a_D, a_A.y * a_D); }
         public static Vector2 operator *(float a_D, Vector2 a_A) { return a_A * a_D; }
         public static Vector2 operator /(Vector2 a_A, float a_D) { return new Vector2(a_A.x / a_D, a_A.y / a_D); }
@@ -77,7 +76,6 @@ namespace UnityEngine {
     public static class Mathf {
         public static float Abs(float a_F) { return Math.Abs(a_F); }
         public static float Sign(float a_F) { return a_F >= 0 ? 1 : -1; }
-        public static float Sin(float a_F) { return (float)Math.Sin(a_F); }
         public static float Pow(float a_F, float a_P) { return (float)Math.Pow(a_F, a_P); }
         public static float Min(float a_A, float a_B) { return Math.Min(a_A, a_B); }
         public static float Clamp(float a_F, float a_Min, float a_Max) { return Math.Max(a_Min, Math.Min(a_Max, a_F)); }

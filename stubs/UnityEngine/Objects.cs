@@ -258,10 +258,7 @@ namespace UnityEngine {
         }
     }
 
-    public class YieldInstruction {
-    }
-
-    public sealed class WaitForSeconds : YieldInstruction {
+    public sealed class WaitForSeconds {
         internal readonly float m_seconds;
 
         public WaitForSeconds(float a_Seconds) {
@@ -269,6 +266,6 @@ namespace UnityEngine {
         }
     }
 
-    public sealed class WaitForEndOfFrame : YieldInstruction {
+    public sealed class WaitForEndOfFrame {
     }
 }
