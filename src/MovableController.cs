@@ -111,16 +111,16 @@ public class MovableController : Movable {
 			// The ray starts RAYCAST_DELTA plus this frame's displacement behind the edge, so a
 			// surface already touching or overlapped is still hit. Subtracting the same amount
 			// below measures the distance from the edge again.
-			float y = PhysicsConstants.RAYCAST_DELTA + Vector2.Dot(m_Velocity*Time.deltaTime, m_RayDirections[i]);
+			float backOffset = PhysicsConstants.RAYCAST_DELTA + Vector2.Dot(m_Velocity*Time.deltaTime, m_RayDirections[i]);
 			// One-way layers count only for bottom rays while not rising, so a ledge can be passed
 			// from below and stood on from above.
-			hit = Physics2D.Raycast(origin + m_RayOrigins[i] - y*m_RayDirections[i], m_RayDirections[i], PhysicsConstants.RAYCAST_MAXDISTANCE, m_strongCollisionLayerMask | m_extraCollisionLayerMask | ( m_Velocity.y <= 0.0f && iDir == (int)Direction.BOTTOM ? m_oneWayCollisionLayerMask : 0 ));
+			hit = Physics2D.Raycast(origin + m_RayOrigins[i] - backOffset*m_RayDirections[i], m_RayDirections[i], PhysicsConstants.RAYCAST_MAXDISTANCE, m_strongCollisionLayerMask | m_extraCollisionLayerMask | ( m_Velocity.y <= 0.0f && iDir == (int)Direction.BOTTOM ? m_oneWayCollisionLayerMask : 0 ));
 			if( hit.collider != null ){
 				m_CollisionObjects[iDir] = hit.collider.gameObject;
 				m_CollisionLayers[iDir] = m_CollisionObjects[iDir].layer;
-				m_CollisionDistances[iDir] = hit.distance - y*m_RayDirections[i].magnitude;
+				m_CollisionDistances[iDir] = hit.distance - backOffset*m_RayDirections[i].magnitude;
 				if( m_Debug ){
-					Debug.DrawRay((Vector3)(origin + m_RayOrigins[i]), (Vector3)(m_RayDirections[i] * hit.distance), Color.green, 0.1f);
+					Debug.DrawRay(origin + m_RayOrigins[i], m_RayDirections[i] * hit.distance, Color.green, 0.1f);
 				}
 				// Within a direction the first colliding ray wins. Otherwise the last ray's result
 				// stands, so a later miss clears an earlier non-colliding hit.
@@ -135,7 +135,7 @@ public class MovableController : Movable {
 				m_CollisionLayers[iDir] = 0;
 				m_CollisionFlags[iDir] = false;
 				m_CollisionObjects[iDir] = null;
-				m_CollisionDistances[iDir] = (float)PhysicsConstants.RAYCAST_MAXDISTANCE;
+				m_CollisionDistances[iDir] = PhysicsConstants.RAYCAST_MAXDISTANCE;
 			}
 		}
 
@@ -178,7 +178,7 @@ public class MovableController : Movable {
 
 	protected bool checkDirectionAgainstMask( int a_Mask, Direction a_Direction ){
 		// Tests the layer recorded for the direction; a miss records layer 0.
-		return !(( a_Mask & ( 1 << m_CollisionLayers[(int)a_Direction] ) ) == 0);
+		return ( a_Mask & ( 1 << m_CollisionLayers[(int)a_Direction] ) ) != 0;
 	}
 
 	protected bool checkIfLayerIsStrongCollision( Direction a_Direction){
@@ -265,48 +265,48 @@ public class MovableController : Movable {
 	/// box, margin 2, and 2 vertical and 3 horizontal rays, the top rays sit at x -14 and 14, y 24,
 	/// and the side rays are 22 apart starting at y -22.
 	/// </summary>
-	public void BuildRays( ref Vector2[] a_RayOrigins, ref Vector2[] m_RayDirections ){
+	public void BuildRays( ref Vector2[] a_RayOrigins, ref Vector2[] a_RayDirections ){
 		float delta = (m_CollisionBoxSize.y-m_CollisionMargin*2)/(m_HorizontalRayCount-1);
 		float marginDelta = (m_CollisionBoxSize.x-m_CollisionMargin*2)/(m_VerticalRayCount-1);
 
 		int position = 0;
 		Vector2 top = (m_CollisionBoxSize.x/2.0f - m_CollisionMargin) * Vector2.left + m_CollisionBoxSize.y/2.0f * Vector2.up;
 		for(int i = 0; i < m_VerticalRayCount; i++){
-			a_RayOrigins[position] = top + Vector2.right * marginDelta * (float)i;
-			m_RayDirections[position] = Vector2.up;
+			a_RayOrigins[position] = top + Vector2.right * marginDelta * i;
+			a_RayDirections[position] = Vector2.up;
 			position++;
 		}
 		Vector2 right = m_CollisionBoxSize.x/2.0f * Vector2.right + (m_CollisionBoxSize.y/2.0f - m_CollisionMargin) * Vector2.down;
 		for(int i = 0; i < m_HorizontalRayCount; i++){
-			a_RayOrigins[position] = right + Vector2.up * delta * (float)i;
-			m_RayDirections[position] = Vector2.right;
+			a_RayOrigins[position] = right + Vector2.up * delta * i;
+			a_RayDirections[position] = Vector2.right;
 			position++;
 		}
 		Vector2 bottom = (m_CollisionBoxSize.x/2.0f - m_CollisionMargin) * Vector2.left + m_CollisionBoxSize.y/2.0f * Vector2.down;
 		for(int i = 0; i < m_VerticalRayCount; i++){
-			a_RayOrigins[position] = bottom + Vector2.right * marginDelta * (float)i;
-			m_RayDirections[position] = Vector2.down;
+			a_RayOrigins[position] = bottom + Vector2.right * marginDelta * i;
+			a_RayDirections[position] = Vector2.down;
 			position++;
 		}
 		Vector2 left = m_CollisionBoxSize.x/2.0f * Vector2.left + (m_CollisionBoxSize.y/2.0f - m_CollisionMargin) * Vector2.down;
 		for(int i = 0; i < m_HorizontalRayCount; i++){
-			a_RayOrigins[position] = left + Vector2.up * delta * (float)i;
-			m_RayDirections[position] = Vector2.left;
+			a_RayOrigins[position] = left + Vector2.up * delta * i;
+			a_RayDirections[position] = Vector2.left;
 			position++;
 		}
 		// Corner rays sit exactly on the box corners, in the order top-right, bottom-right,
 		// bottom-left, top-left.
 		a_RayOrigins[position] = m_CollisionBoxSize.x/2.0f * Vector2.right + m_CollisionBoxSize.y/2.0f * Vector2.up;
-		m_RayDirections[position] = Vector2.up + Vector2.right;
+		a_RayDirections[position] = Vector2.up + Vector2.right;
 		position++;
 		a_RayOrigins[position] = m_CollisionBoxSize.x/2.0f * Vector2.right + m_CollisionBoxSize.y/2.0f * Vector2.down;
-		m_RayDirections[position] = Vector2.down + Vector2.right;
+		a_RayDirections[position] = Vector2.down + Vector2.right;
 		position++;
 		a_RayOrigins[position] = m_CollisionBoxSize.x/2.0f * Vector2.left + m_CollisionBoxSize.y/2.0f * Vector2.down;
-		m_RayDirections[position] = Vector2.down + Vector2.left;
+		a_RayDirections[position] = Vector2.down + Vector2.left;
 		position++;
 		a_RayOrigins[position] = m_CollisionBoxSize.x/2.0f * Vector2.left + m_CollisionBoxSize.y/2.0f * Vector2.up;
-		m_RayDirections[position] = Vector2.up + Vector2.left;
+		a_RayDirections[position] = Vector2.up + Vector2.left;
 		position++;
 	}
 
