@@ -11,7 +11,7 @@ public class PhysicsConstants {
 	/// <summary>
 	/// 256 units; also the distance recorded when a ray misses.
 	/// </summary>
-	public static float RAYCAST_MAXDISTANCE = (float)(1 << 8);
+	public static float RAYCAST_MAXDISTANCE = 256.0f;
 	/// <summary>
 	/// The order must match the Direction indices: top, right, bottom, left.
 	/// </summary>
