@@ -96,12 +96,9 @@ public class MovingPlatform : MonoBehaviour {
 	}
 
 	protected IEnumerator cr_reachNextTarget(int a_CurrentIndex, int a_NextIndex, int a_NextDelta){
-		int acurIndex = a_CurrentIndex;
-		int anextIndex = a_NextIndex;
-		int anextDelta = a_NextDelta;
 		while(true){
-			Vector3 origin = m_path[acurIndex];
-			Vector3 dest = m_path[anextIndex];
+			Vector3 origin = m_path[a_CurrentIndex];
+			Vector3 dest = m_path[a_NextIndex];
 			// Leg duration comes from distance and speed; a speed of zero gives no finite
 			// duration.
 			float time = Vector3.Distance(origin, dest) / m_Speed;
@@ -117,8 +114,8 @@ public class MovingPlatform : MonoBehaviour {
 			// Velocity stays zero for one frame at each point.
 			m_PlatformMovable.m_Velocity = Vector2.zero;
 			yield return m_wait;
-			int nextIndex = anextIndex + anextDelta;
-			int nextDelta = anextDelta;
+			int nextIndex = a_NextIndex + a_NextDelta;
+			int nextDelta = a_NextDelta;
 			// Back-and-forth turns at both ends, so 3 points visit 0, 1, 2, 1, 0, 1; Loop visits
 			// 0, 1, 2, 0, 1.
 			if( nextIndex == -1 ){
@@ -129,14 +126,14 @@ public class MovingPlatform : MonoBehaviour {
 					nextDelta = 1;
 					nextIndex = 0;
 				}else{
-					nextIndex = acurIndex;
+					nextIndex = a_CurrentIndex;
 					nextDelta = -1;
 				}
 			}
-			acurIndex = anextIndex;
-			anextIndex = nextIndex;
-			anextDelta = nextDelta;
-			m_CurrentIndex = acurIndex;
+			a_CurrentIndex = a_NextIndex;
+			a_NextIndex = nextIndex;
+			a_NextDelta = nextDelta;
+			m_CurrentIndex = a_CurrentIndex;
 			if( !m_StartOnAwake ){
 				break;
 			}
