@@ -17,9 +17,9 @@ public class PixelPerfect : MonoBehaviour {
 			transform.localPosition = m_defaultLocalPos;
 		}
 		// Rounds world x and y to whole units; z is kept.
-		Vector3 m_localPos = transform.position;
-		m_localPos.x = Mathf.Round(m_localPos.x);
-		m_localPos.y = Mathf.Round(m_localPos.y);
-		transform.position = m_localPos;
+		Vector3 position = transform.position;
+		position.x = Mathf.Round(position.x);
+		position.y = Mathf.Round(position.y);
+		transform.position = position;
 	}
 }
