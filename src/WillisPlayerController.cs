@@ -236,10 +236,10 @@ public class WillisPlayerController : PlayerController {
     private bool checkIfCanStuck(Direction a_Direction) {
         Rotable l_Rotable = m_CollisionObjects[(int)a_Direction].GetComponentInParent<Rotable>();
         int l_RotationValue = l_Rotable == null ? 0 : l_Rotable.m_CurrentRotation;
-        int[] l_rotatedInputValues = m_RotatedDirections[l_RotationValue];
+        int[] l_RotatedDirections = m_RotatedDirections[l_RotationValue];
         string l_LayerName = LayerMask.LayerToName(m_CollisionLayers[(int)a_Direction]);
         if (checkDirectionAgainstMask(m_GripCollisionLayerMask, a_Direction)) {
-            return l_rotatedInputValues[(int)a_Direction] == int.Parse(l_LayerName.Substring(l_LayerName.Length - 1));
+            return l_RotatedDirections[(int)a_Direction] == int.Parse(l_LayerName.Substring(l_LayerName.Length - 1));
         }
         return false;
     }
