@@ -202,6 +202,12 @@ public class MovableController : Movable {
 			m_CollisionFlagsOld[i] = m_CollisionFlags[i];
 			m_CollisionDistancesOld[i] = m_CollisionDistances[i];
 		}
+		// Stepping straight from one object onto another keeps bottom contact, so no event fires;
+		// the carrier is taken again from the object now below.
+		if( m_CollisionFlags[(int)Direction.BOTTOM] && m_CollisionObjects[(int)Direction.BOTTOM].GetComponent<Movable>() != m_OnObject ){
+			removeOnObject();
+			addOnObject(Direction.BOTTOM);
+		}
 		// Shorten the step to the gap, so the box stops flush instead of passing into strong or
 		// one-way geometry.
 		if( delta.x < 0.0f && m_CollisionDistances[(int)Direction.LEFT] <= -delta.x && checkIfLayerIsStrongCollision(Direction.LEFT) && m_StrongCollides ){

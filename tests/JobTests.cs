@@ -108,6 +108,20 @@ public class JobTests {
         Assert.Equal(l_offset, l_scene.m_Player.transform.position.x - l_platform.position.x, 3);
     }
 
+    [Fact]
+    public void ARiderThatWalksFromTheGroundOntoAPlatformIsCarried() {
+        LevelScene l_scene = Flat();
+        l_scene.m_Map.FindChild("Floor").GetComponent<EdgeCollider2D>().points = new[] { new Vector2(-500, 0), new Vector2(100, 0) };
+        MovingPlatform l_ferry = l_scene.AddPlatform("Ferry", false, PlatformMovementType.Loop, 30, new Vector2(120, 0), new Vector2(220, 0));
+        Run(l_scene, 60, KeyCode.RightArrow);
+        Run(l_scene, 20);
+        float l_offset = l_scene.m_Player.transform.position.x - 120;
+        l_ferry.MoveToNext(1);
+        Run(l_scene, 60);
+        Assert.Equal(11, l_scene.m_Player.transform.position.y, 3);
+        Assert.Equal(l_offset, l_scene.m_Player.transform.position.x - l_ferry.transform.FindChild("Platform").position.x, 3);
+    }
+
     /// <summary>A chimney: a grip wall gripped from the right at x 100, one gripped from the left at x 60 above y 30.</summary>
     internal static LevelScene Chimney() {
         LevelScene l_scene = Flat(80, 11);
