@@ -50,7 +50,11 @@ public class TypewriterText : MonoBehaviour {
     public void LaunchEffect(int startLength = 0) {
         Stop();
         m_wait = new WaitForSeconds(RATE * Time.timeScale);
-        m_stringText = m_text.text;
+        // While an effect plays or was stopped, the Text holds the partial text; the full text is
+        // the cached one.
+        if (!m_playing) {
+            m_stringText = m_text.text;
+        }
         m_coroutine = StartCoroutine(cr_play(startLength));
     }
 

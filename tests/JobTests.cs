@@ -291,6 +291,12 @@ public class JobTests {
         l_writer.Skip();
         Assert.Equal("hello", l_text.text);
         Assert.False(l_writer.IsPlaying());
+        l_writer.LaunchEffect("hello");
+        l_writer.LaunchEffect();
+        for (int i = 0; i < 12; i++) {
+            Engine.Step();
+        }
+        Assert.Equal("hello", l_text.text);
     }
 
     [Fact]
